@@ -1,0 +1,41 @@
+using System;
+using System.Collections;
+using System.Reflection.Emit;
+using System.Text;
+
+namespace D9EDE197;
+
+/// <summary>
+/// Utility functions for manipulating arrays.
+/// </summary>
+internal class ElementSetterFactory
+{
+	private static Hashtable setters = new Hashtable();
+
+	private delegate void ArraySetter(Array p0, int p1, object p2);
+
+	/// <summary>
+	/// Builds a method that stores a value into an element of an array.
+	/// </summary>
+	/// <param name="valueType">Type the stored value is unboxed to.</param>
+	/// <param name="elementType">Element type of the array.</param>
+	private static ArraySetter CreateSetter(Type valueType, Type elementType)
+	{
+		Type[] array = new Type[3] { typeof(Array), typeof(int), typeof(object) };
+		string name = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("QXJyYXkhMWVlNWQyNTI="));
+		Type returnType = typeof(void);
+		System.Reflection.Module m = ModuleSupport.ModuleFactory.DynamicModule;
+		DynamicMethod method = new DynamicMethod(name, returnType, array, m, true);
+		ILGenerator iLGenerator = method.GetILGenerator();
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldarg_1);
+		iLGenerator.Emit(OpCodes.Ldarg_2);
+		if (elementType.IsValueType)
+		{
+			iLGenerator.Emit(OpCodes.Unbox_Any, valueType);
+		}
+		iLGenerator.Emit(OpCodes.Stelem, elementType);
+		iLGenerator.Emit(OpCodes.Ret);
+		return (ArraySetter)method.CreateDelegate(typeof(ArraySetter));
+	}
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Runtime.Members;
+
+namespace Pooling
+{
+	/// <summary>
+	/// Slots live in pages of 64, so index 130 is page 2, slot 2. Only indices up to top are read
+	/// or written, and pages exist only after Reserve.
+	/// </summary>
+	internal class UnmanagedPool
+	{
+		public Variant GetSlot(uint index)
+		{
+			if (index > this.top)
+			{
+				return Variant.Empty;
+			}
+			uint page = index >> 6;
+			return this.pages[(int)page][(int)(index & 63U)];
+		}
+
+		public void SetSlot(uint index, Variant value)
+		{
+			if (index <= this.top)
+			{
+				uint page = index >> 6;
+				this.pages[(int)page][(int)(index & 63U)] = value;
+			}
+		}
+
+		public void Reserve(uint index)
+		{
+			if (index > int.MaxValue)
+			{
+				throw new StackOverflowException();
+			}
+			uint num = index >> 6;
+			if (num >= this.pages.Count)
+			{
+				while (num >= this.pages.Count)
+				{
+					this.pages.Add(new Variant[64]);
+				}
+			}
+			else
+			{
+				// Shrinking keeps one spare page past the top's page. Index 70 leaves pages 0 to
+				// 2.
+				while (num < this.pages.Count - 2)
+				{
+					this.pages.RemoveAt(this.pages.Count - 1);
+				}
+			}
+			uint num2 = (index & 63U) + 1U;
+			Variant[] array = this.pages[(int)num];
+			// Clears slots above the new top up to the first slot with no object, continuing into
+			// at most one following page.
+			while (num2 < (uint)array.Length && array[(int)num2].GetObjectValue() != null)
+			{
+				array[(int)(num2++)] = Variant.Empty;
+			}
+			if (num2 == (uint)array.Length && num + 1U < this.pages.Count)
+			{
+				num2 = 0U;
+				array = this.pages[(int)(num + 1U)];
+				while (num2 < (uint)array.Length && array[(int)num2].GetObjectValue() != null)
+				{
+					array[(int)(num2++)] = Variant.Empty;
+				}
+			}
+			this.top = index;
+			this.ReleaseAbove();
+		}
+
+		private void ReleaseAbove()
+		{
+			while (this.head != null && this.head.Key > this.top)
+			{
+				this.head = this.head.ReleaseHandle();
+			}
+		}
+
+		public IntPtr Allocate(uint key, uint size)
+		{
+			UnmanagedPool.Block block = new UnmanagedPool.Block
+			{
+				Key = key,
+				Handle = Marshal.AllocHGlobal((int)size)
+			};
+			UnmanagedPool.Block block2 = this.head;
+			// Head changes only when the list is empty. Otherwise the block goes after head,
+			// behind the following blocks whose key is at least key.
+			while (block2 != null && block2.Next != null && block2.Next.Key >= key)
+			{
+				block2 = block2.Next;
+			}
+			if (block2 == null)
+			{
+				this.head = block;
+			}
+			else
+			{
+				block.Next = block2.Next;
+				block2.Next = block;
+			}
+			return block.Handle;
+		}
+
+		public void ReleaseAll()
+		{
+			UnmanagedPool.Block block = this.head;
+			for (bool flag = block != null; flag; flag = (block != null))
+			{
+				block = block.ReleaseHandle();
+			}
+			this.head = null;
+		}
+
+		~UnmanagedPool()
+		{
+			this.ReleaseAll();
+		}
+
+		private List<Variant[]> pages = new List<Variant[]>();
+
+		private uint top;
+
+		private UnmanagedPool.Block head;
+
+		private class Block
+		{
+			public uint Key;
+
+			public IntPtr Handle;
+
+			public UnmanagedPool.Block Next;
+
+			~Block()
+			{
+				if (this.Handle != IntPtr.Zero)
+				{
+					Marshal.FreeHGlobal(this.Handle);
+					this.Handle = IntPtr.Zero;
+				}
+			}
+
+			public UnmanagedPool.Block ReleaseHandle()
+			{
+				if (this.Handle != IntPtr.Zero)
+				{
+					Marshal.FreeHGlobal(this.Handle);
+					// Zeroing after the free keeps the finalizer and later releases from freeing
+					// the handle twice.
+					this.Handle = IntPtr.Zero;
+				}
+				return this.Next;
+			}
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using NativePointers;
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Threading;
+
+namespace ac;
+
+internal static partial class FieldAccessors
+{
+	private static Hashtable pinHandlers;
+
+	private static Hashtable pointerActions;
+
+	private static Hashtable objectActions;
+
+	private static Hashtable unboxHandlers;
+
+	private static Hashtable valueHandlers;
+
+	private static FieldInfo unionField;
+
+	static FieldAccessors()
+	{
+		pinHandlers = new Hashtable();
+		pointerActions = new Hashtable();
+		objectActions = new Hashtable();
+		unboxHandlers = new Hashtable();
+		valueHandlers = new Hashtable();
+		FieldInfo[] fields = typeof(PointerWrapper).GetFields();
+		unionField = fields[0];
+	}
+
+	public unsafe static void InvokePointer(void* pointer, PointerWrapper wrapper, Type type)
+	{
+		object action = pointerActions[type];
+		if (action == null)
+		{
+			Hashtable syncRoot = pointerActions;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(syncRoot, ref lockTaken);
+				action = pointerActions[type];
+				if (action == null)
+				{
+					action = jt(type);
+					pointerActions[type] = action;
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(syncRoot);
+				}
+			}
+		}
+		((PointerAction)action)(pointer, wrapper);
+	}
+
+	/// <summary>
+	/// Takes a <see cref="T:System.Object" /> and performs appropriate action.
+	/// </summary>
+	public static void Dispatch(object value, PointerWrapper wrapper)
+	{
+		Dispatch(value, wrapper, value.GetType());
+		if (value is NodeValues.IValueNode)
+		{
+			b0efb0ec(wrapper, ((NodeValues.IValueNode)value).__n9aceadd9c668a7ed60ce19eb());
+		}
+	}
+
+	/// <summary>
+	/// Takes a <see cref="T:System.Object" /> and performs appropriate action.
+	/// </summary>
+	/// <param name="type">Runtime type of the object.</param>
+	public static void Dispatch(object value, PointerWrapper wrapper, Type type)
+	{
+		object action = objectActions[type];
+		if (action == null)
+		{
+			Hashtable syncRoot = objectActions;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(syncRoot, ref lockTaken);
+				action = objectActions[type];
+				if (action == null)
+				{
+					action = ju(type);
+					objectActions[type] = action;
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(syncRoot);
+				}
+			}
+		}
+		((ObjectAction)action)(value, wrapper);
+	}
+
+	private delegate void ObjectHandler(object p0, PointerWrapper p1);
+
+	private delegate void PairHandler(PointerWrapper p0, PointerWrapper p1);
+
+	private delegate void ObjectAction(object p0, PointerWrapper p1);
+
+	private delegate void ValueAction(PointerWrapper p0);
+
+	private unsafe delegate void PointerAction(void* p0, PointerWrapper p1);
+}
