@@ -1,7 +1,9 @@
 using NativePointers;
+using Runtime.Members;
 using System;
 using System.Collections;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 
 namespace ac;
@@ -101,6 +103,41 @@ internal static partial class FieldAccessors
 			}
 		}
 		((ObjectAction)action)(value, wrapper);
+	}
+
+	/// <summary>
+	/// Builds the action that reads the <paramref name="type" /> value a pointer points at and
+	/// stores it into the wrapper's union cell. A pointer type is read as a native integer.
+	/// </summary>
+	private unsafe static PointerAction jt(Type type)
+	{
+		Type readType = type.IsPointer ? typeof(IntPtr) : type;
+		DynamicMethod method = new DynamicMethod("ReadPointer", typeof(object), new Type[1] { typeof(IntPtr) }, ModuleSupport.ModuleFactory.DynamicModule, true);
+		ILGenerator iLGenerator = method.GetILGenerator();
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldobj, readType);
+		iLGenerator.Emit(OpCodes.Box, readType);
+		iLGenerator.Emit(OpCodes.Ret);
+		Func<IntPtr, object> read = (Func<IntPtr, object>)method.CreateDelegate(typeof(Func<IntPtr, object>));
+		return (pointer, wrapper) => Dispatch(read((IntPtr)pointer), wrapper, type);
+	}
+
+	/// <summary>
+	/// Builds the action that stores a value as <paramref name="type" /> into the wrapper's union cell.
+	/// </summary>
+	private static ObjectAction ju(Type type)
+	{
+		return (value, wrapper) => unionField.SetValue(wrapper, Variant.FromObject(value, type));
+	}
+
+	/// <summary>
+	/// Leaves the union cell, which holds a boxed value node, holding the node's own value as
+	/// <paramref name="type" />.
+	/// </summary>
+	private static void b0efb0ec(PointerWrapper wrapper, Type type)
+	{
+		object node = l.BoxingHelper.Unbox(((Variant)unionField.GetValue(wrapper)).GetObjectValue());
+		Dispatch(l.BoxingHelper.Unbox(node), wrapper, type);
 	}
 
 	private delegate void ObjectHandler(object p0, PointerWrapper p1);
