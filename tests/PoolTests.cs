@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Pooling;
 using Runtime.Members;
 using Xunit;
@@ -40,5 +42,33 @@ public class PoolTests
 		Assert.Null(pool.GetSlot(71).GetObjectValue());
 		Assert.Equal(72, pool.GetSlot(72).ToObject(typeof(int)));
 		Assert.Equal("b", pool.GetSlot(73).ToObject(typeof(string)));
+	}
+
+	private static List<uint> LiveKeys(UnmanagedPool pool)
+	{
+		List<uint> keys = new List<uint>();
+		object block = typeof(UnmanagedPool).GetField("head", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pool);
+		while (block != null)
+		{
+			if ((IntPtr)block.GetType().GetField("Handle").GetValue(block) != IntPtr.Zero)
+			{
+				keys.Add((uint)block.GetType().GetField("Key").GetValue(block));
+			}
+			block = block.GetType().GetField("Next").GetValue(block);
+		}
+		return keys;
+	}
+
+	[Fact]
+	public void ReserveFreesBlocksAboveTheNewTopAndReleaseAllFreesTheRest()
+	{
+		UnmanagedPool pool = new UnmanagedPool();
+		pool.Reserve(10);
+		Assert.NotEqual(IntPtr.Zero, pool.Allocate(2, 16));
+		pool.Allocate(8, 16);
+		pool.Reserve(5);
+		Assert.Equal(new uint[] { 2 }, LiveKeys(pool));
+		pool.ReleaseAll();
+		Assert.Empty(LiveKeys(pool));
 	}
 }

@@ -90,14 +90,15 @@ namespace Pooling
 				Handle = Marshal.AllocHGlobal((int)size)
 			};
 			UnmanagedPool.Block block2 = this.head;
-			// Head changes only when the list is empty. Otherwise the block goes after head,
-			// behind the following blocks whose key is at least key.
+			// Keys fall from head on. A block whose key is above head's becomes the head. Otherwise
+			// the block goes after head, behind the following blocks whose key is at least key.
 			while (block2 != null && block2.Next != null && block2.Next.Key >= key)
 			{
 				block2 = block2.Next;
 			}
-			if (block2 == null)
+			if (block2 == null || block2.Key < key)
 			{
+				block.Next = block2;
 				this.head = block;
 			}
 			else
