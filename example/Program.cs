@@ -53,5 +53,12 @@ internal static class Program
 		Console.WriteLine($"Dispatch boxed 3.5: {wrapper.Union.ToObject(typeof(double))}");
 		ac.FieldAccessors.InvokePointer(&number, wrapper, typeof(int));
 		Console.WriteLine($"InvokePointer int* to 7: {wrapper.Union.ToObject(typeof(int))}");
+
+		// 5. Array element setter.
+		int[] numbers = new int[3];
+		string[] names = new string[2];
+		D9EDE197.ElementSetterFactory.SetElement(numbers, 1, 5);
+		D9EDE197.ElementSetterFactory.SetElement(names, 0, "first");
+		Console.WriteLine($"SetElement: numbers [{string.Join(", ", numbers)}], names [{string.Join(", ", names)}]");
 	}
 }

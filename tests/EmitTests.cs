@@ -18,6 +18,25 @@ public class EmitTests
 	}
 
 	[Fact]
+	public void SetElementStoresIntoValueAndReferenceArrays()
+	{
+		int[] numbers = new int[2];
+		string[] names = new string[2];
+		Pair[] pairs = new Pair[1];
+		DayOfWeek[] days = new DayOfWeek[1];
+		D9EDE197.ElementSetterFactory.SetElement(numbers, 1, 5);
+		D9EDE197.ElementSetterFactory.SetElement(names, 0, "first");
+		D9EDE197.ElementSetterFactory.SetElement(pairs, 0, new Pair { Small = 1, Large = 3 });
+		D9EDE197.ElementSetterFactory.SetElement(days, 0, DayOfWeek.Sunday + 2);
+		Assert.Equal(new[] { 0, 5 }, numbers);
+		Assert.Equal(new[] { "first", null }, names);
+		Assert.Equal(3, pairs[0].Large);
+		Assert.Equal(DayOfWeek.Tuesday, days[0]);
+		Assert.Throws<InvalidCastException>(() => D9EDE197.ElementSetterFactory.SetElement(numbers, 0, "x"));
+		Assert.Throws<ArrayTypeMismatchException>(() => D9EDE197.ElementSetterFactory.SetElement(names, 0, 1));
+	}
+
+	[Fact]
 	public unsafe void DispatchAndInvokePointerFillTheUnionCell()
 	{
 		PointerWrapper wrapper = new PointerWrapper();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection.Emit;
 using System.Text;
+using System.Threading;
 
 namespace D9EDE197;
 
@@ -13,6 +14,38 @@ internal class ElementSetterFactory
 	private static Hashtable setters = new Hashtable();
 
 	private delegate void ArraySetter(Array p0, int p1, object p2);
+
+	/// <summary>
+	/// Stores a value into an element of an array, through one setter cached per element type.
+	/// </summary>
+	public static void SetElement(Array array, int index, object value)
+	{
+		Type elementType = array.GetType().GetElementType();
+		object setter = setters[elementType];
+		if (setter == null)
+		{
+			Hashtable syncRoot = setters;
+			bool lockTaken = false;
+			try
+			{
+				Monitor.Enter(syncRoot, ref lockTaken);
+				setter = setters[elementType];
+				if (setter == null)
+				{
+					setter = CreateSetter(elementType, elementType);
+					setters[elementType] = setter;
+				}
+			}
+			finally
+			{
+				if (lockTaken)
+				{
+					Monitor.Exit(syncRoot);
+				}
+			}
+		}
+		((ArraySetter)setter)(array, index, value);
+	}
 
 	/// <summary>
 	/// Builds a method that stores a value into an element of an array.
