@@ -60,5 +60,19 @@ internal static class Program
 		D9EDE197.ElementSetterFactory.SetElement(numbers, 1, 5);
 		D9EDE197.ElementSetterFactory.SetElement(names, 0, "first");
 		Console.WriteLine($"SetElement: numbers [{string.Join(", ", numbers)}], names [{string.Join(", ", names)}]");
+
+		// 7. Exception annotation: marked once and rethrown.
+		InvalidOperationException failure = new InvalidOperationException("failed");
+		for (int i = 0; i < 2; i++)
+		{
+			try
+			{
+				al.ExceptionContextHelper.Annotate(failure, "example");
+			}
+			catch (InvalidOperationException caught)
+			{
+				Console.WriteLine($"Annotate rethrew the same exception: {caught == failure}, marks in Data: {caught.Data.Count}");
+			}
+		}
 	}
 }

@@ -53,4 +53,16 @@ public class EmitTests
 		ac.FieldAccessors.InvokePointer(&pointer, wrapper, typeof(int*));
 		Assert.Equal((ulong)pointer, wrapper.Union.GetBits64());
 	}
+
+	[Fact]
+	public void AnnotateMarksOnceAndRethrowsTheSameException()
+	{
+		Exception failure = new InvalidOperationException();
+		Assert.Same(failure, Assert.Throws<InvalidOperationException>(() => al.ExceptionContextHelper.Annotate(failure, "context")));
+		Assert.Same(failure, Assert.Throws<InvalidOperationException>(() => al.ExceptionContextHelper.Annotate(failure, "context")));
+		Assert.Single(failure.Data);
+		Exception unmarked = new InvalidOperationException();
+		Assert.Same(unmarked, Assert.Throws<InvalidOperationException>(() => al.ExceptionContextHelper.Annotate(unmarked, null)));
+		Assert.Empty(unmarked.Data);
+	}
 }

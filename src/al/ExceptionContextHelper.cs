@@ -16,6 +16,14 @@ internal class ExceptionContextHelper
 
 	private static readonly object marker = new object();
 
+	static ExceptionContextHelper()
+	{
+		if (!TryCreateContextAction(typeof(Exception)))
+		{
+			TryCreateRethrowAction(typeof(Exception));
+		}
+	}
+
 	private static bool TryCreateRethrowAction(Type exceptionType)
 	{
 		try
