@@ -25,7 +25,7 @@ internal static class Program
 
 		// 2. Boxing of a value type of unknown type.
 		NodeValues.IValueNode node = l.BoxingHelper.Box(42, typeof(int));
-		Console.WriteLine($"Box 42: value {node.Value()}, type {node.__n9aceadd9c668a7ed60ce19eb().Name}, copy {node.__n30793c7efea144dd8a36d372().Value()}, unboxed {l.BoxingHelper.Unbox(node)}, plain \"abc\" unboxed {l.BoxingHelper.Unbox("abc")}");
+		Console.WriteLine($"Box 42: value {node.Value()}, type {node.GetValueType().Name}, copy {node.Copy().Value()}, unboxed {l.BoxingHelper.Unbox(node)}, plain \"abc\" unboxed {l.BoxingHelper.Unbox("abc")}");
 
 		// 3. Unmanaged slot pool.
 		Pooling.UnmanagedPool pool = new Pooling.UnmanagedPool();

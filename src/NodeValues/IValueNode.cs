@@ -10,8 +10,8 @@ internal interface IValueNode
 	object Value();
 
 	/// <summary>Type of the held value.</summary>
-	Type __n9aceadd9c668a7ed60ce19eb();
+	Type GetValueType();
 
 	/// <summary>A copy of this node.</summary>
-	IValueNode __n30793c7efea144dd8a36d372();
+	IValueNode Copy();
 }

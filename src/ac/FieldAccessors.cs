@@ -69,7 +69,7 @@ internal static partial class FieldAccessors
 		Dispatch(value, wrapper, value.GetType());
 		if (value is NodeValues.IValueNode)
 		{
-			b0efb0ec(wrapper, ((NodeValues.IValueNode)value).__n9aceadd9c668a7ed60ce19eb());
+			b0efb0ec(wrapper, ((NodeValues.IValueNode)value).GetValueType());
 		}
 	}
 

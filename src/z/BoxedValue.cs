@@ -6,15 +6,15 @@ namespace z;
 /// Represents an <see cref="T:System.Object" /> where its actual type is unknown at runtime.
 /// Useful when you want to dynamically call methods with a value type parameter.
 /// </summary>
-/// <typeparam name="T0">Type of the field stored in this box.</typeparam>
-internal struct BoxedValue<T0> : NodeValues.IValueNode
+/// <typeparam name="T">Type of the field stored in this box.</typeparam>
+internal struct BoxedValue<T> : NodeValues.IValueNode
 {
 	/// <summary>Field stored by this box.</summary>
-	private T0 value;
+	private T value;
 
-	public BoxedValue(T0 obj)
+	public BoxedValue(T value)
 	{
-		value = obj;
+		this.value = value;
 	}
 
 	public object Value()
@@ -22,13 +22,13 @@ internal struct BoxedValue<T0> : NodeValues.IValueNode
 		return value;
 	}
 
-	public Type __n9aceadd9c668a7ed60ce19eb()
+	public Type GetValueType()
 	{
-		return typeof(T0);
+		return typeof(T);
 	}
 
-	public NodeValues.IValueNode __n30793c7efea144dd8a36d372()
+	public NodeValues.IValueNode Copy()
 	{
-		return new BoxedValue<T0>(value);
+		return new BoxedValue<T>(value);
 	}
 }
