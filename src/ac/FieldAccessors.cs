@@ -29,8 +29,7 @@ internal static partial class FieldAccessors
 		objectActions = new Hashtable();
 		unboxHandlers = new Hashtable();
 		valueHandlers = new Hashtable();
-		FieldInfo[] fields = typeof(PointerWrapper).GetFields();
-		unionField = fields[0];
+		unionField = typeof(PointerWrapper).GetFields()[0];
 	}
 
 	public unsafe static void InvokePointer(void* pointer, PointerWrapper wrapper, Type type)
@@ -46,7 +45,7 @@ internal static partial class FieldAccessors
 				action = pointerActions[type];
 				if (action == null)
 				{
-					action = jt(type);
+					action = CreatePointerAction(type);
 					pointerActions[type] = action;
 				}
 			}
@@ -67,9 +66,9 @@ internal static partial class FieldAccessors
 	public static void Dispatch(object value, PointerWrapper wrapper)
 	{
 		Dispatch(value, wrapper, value.GetType());
-		if (value is NodeValues.IValueNode)
+		if (value is NodeValues.IValueNode node)
 		{
-			b0efb0ec(wrapper, ((NodeValues.IValueNode)value).GetValueType());
+			StoreNodeValue(wrapper, node.GetValueType());
 		}
 	}
 
@@ -90,7 +89,7 @@ internal static partial class FieldAccessors
 				action = objectActions[type];
 				if (action == null)
 				{
-					action = ju(type);
+					action = CreateObjectAction(type);
 					objectActions[type] = action;
 				}
 			}
@@ -109,7 +108,7 @@ internal static partial class FieldAccessors
 	/// Builds the action that reads the <paramref name="type" /> value a pointer points at and
 	/// stores it into the wrapper's union cell. A pointer type is read as a native integer.
 	/// </summary>
-	private unsafe static PointerAction jt(Type type)
+	private unsafe static PointerAction CreatePointerAction(Type type)
 	{
 		Type readType = type.IsPointer ? typeof(IntPtr) : type;
 		DynamicMethod method = new DynamicMethod("ReadPointer", typeof(object), new Type[1] { typeof(IntPtr) }, ModuleSupport.ModuleFactory.DynamicModule, true);
@@ -125,7 +124,7 @@ internal static partial class FieldAccessors
 	/// <summary>
 	/// Builds the action that stores a value as <paramref name="type" /> into the wrapper's union cell.
 	/// </summary>
-	private static ObjectAction ju(Type type)
+	private static ObjectAction CreateObjectAction(Type type)
 	{
 		return (value, wrapper) => unionField.SetValue(wrapper, Variant.FromObject(value, type));
 	}
@@ -134,7 +133,7 @@ internal static partial class FieldAccessors
 	/// Leaves the union cell, which holds a boxed value node, holding the node's own value as
 	/// <paramref name="type" />.
 	/// </summary>
-	private static void b0efb0ec(PointerWrapper wrapper, Type type)
+	private static void StoreNodeValue(PointerWrapper wrapper, Type type)
 	{
 		object node = l.BoxingHelper.Unbox(((Variant)unionField.GetValue(wrapper)).GetObjectValue());
 		Dispatch(l.BoxingHelper.Unbox(node), wrapper, type);
@@ -144,9 +143,9 @@ internal static partial class FieldAccessors
 
 	private delegate void PairHandler(PointerWrapper p0, PointerWrapper p1);
 
-	private delegate void ObjectAction(object p0, PointerWrapper p1);
+	private delegate void ObjectAction(object value, PointerWrapper wrapper);
 
 	private delegate void ValueAction(PointerWrapper p0);
 
-	private unsafe delegate void PointerAction(void* p0, PointerWrapper p1);
+	private unsafe delegate void PointerAction(void* pointer, PointerWrapper wrapper);
 }
