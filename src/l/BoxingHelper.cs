@@ -14,9 +14,9 @@ internal static class BoxingHelper
 
 	public static object Unbox(object value)
 	{
-		if (value is NodeValues.IValueNode)
+		if (value is NodeValues.IValueNode node)
 		{
-			return ((NodeValues.IValueNode)value).Value();
+			return node.Value();
 		}
 		return value;
 	}
