@@ -13,7 +13,7 @@ internal class ElementSetterFactory
 {
 	private static Hashtable setters = new Hashtable();
 
-	private delegate void ArraySetter(Array p0, int p1, object p2);
+	private delegate void ArraySetter(Array array, int index, object value);
 
 	/// <summary>
 	/// Stores a value into an element of an array, through one setter cached per element type.
@@ -54,11 +54,8 @@ internal class ElementSetterFactory
 	/// <param name="elementType">Element type of the array.</param>
 	private static ArraySetter CreateSetter(Type valueType, Type elementType)
 	{
-		Type[] array = new Type[3] { typeof(Array), typeof(int), typeof(object) };
 		string name = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("QXJyYXkhMWVlNWQyNTI="));
-		Type returnType = typeof(void);
-		System.Reflection.Module m = ModuleSupport.ModuleFactory.DynamicModule;
-		DynamicMethod method = new DynamicMethod(name, returnType, array, m, true);
+		DynamicMethod method = new DynamicMethod(name, typeof(void), new Type[3] { typeof(Array), typeof(int), typeof(object) }, ModuleSupport.ModuleFactory.DynamicModule, true);
 		ILGenerator iLGenerator = method.GetILGenerator();
 		iLGenerator.Emit(OpCodes.Ldarg_0);
 		iLGenerator.Emit(OpCodes.Ldarg_1);
