@@ -19,21 +19,21 @@ internal class TypeSizeCache
 		sizes = new Hashtable();
 	}
 
-	public static int SizeOf(Type t)
+	public static int SizeOf(Type type)
 	{
-		object obj = sizes[t];
-		if (obj == null)
+		object size = sizes[type];
+		if (size == null)
 		{
 			Hashtable syncRoot = sizes;
 			bool lockTaken = false;
 			try
 			{
 				Monitor.Enter(syncRoot, ref lockTaken);
-				obj = sizes[t];
-				if (obj == null)
+				size = sizes[type];
+				if (size == null)
 				{
-					obj = ComputeSize(t);
-					sizes[t] = obj;
+					size = ComputeSize(type);
+					sizes[type] = size;
 				}
 			}
 			finally
@@ -44,7 +44,7 @@ internal class TypeSizeCache
 				}
 			}
 		}
-		return (int)obj;
+		return (int)size;
 	}
 
 	/// <summary>
@@ -54,11 +54,8 @@ internal class TypeSizeCache
 	/// <returns>Size of <paramref name="type" />.</returns>
 	private static int ComputeSize(Type type)
 	{
-		string text = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("X0lMSU9fX19zaXplb2Y="));
-		Type returnType = typeof(int);
-		System.Type[] typeArray = global::System.Type.EmptyTypes;
-		System.Reflection.Module m = ModuleSupport.ModuleFactory.DynamicModule;
-		DynamicMethod dynamicMethod = new DynamicMethod(text, returnType, typeArray, m, true);
+		string name = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("X0lMSU9fX19zaXplb2Y="));
+		DynamicMethod dynamicMethod = new DynamicMethod(name, typeof(int), Type.EmptyTypes, ModuleSupport.ModuleFactory.DynamicModule, true);
 		ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 		iLGenerator.Emit(OpCodes.Sizeof, type);
 		iLGenerator.Emit(OpCodes.Ret);
