@@ -10,7 +10,7 @@ namespace al;
 /// </summary>
 internal class ExceptionContextHelper
 {
-	private delegate void ContextAction(Exception p0, string p1, bool p2);
+	private delegate void ContextAction(Exception exception, string context, bool alreadyAnnotated);
 
 	private static ContextAction contextAction;
 
@@ -30,10 +30,8 @@ internal class ExceptionContextHelper
 		{
 			MethodInfo methodInfo = exceptionType.GetMethod(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("VG9TdHJpbmc=")));
 			MethodInfo methodInfo2 = exceptionType.GetMethod(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("UHJlc2VydmVTdGFja1RyYWNl")));
-			string m = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("RXJyb3JJbnRlcm5hbFJhaXNlIzM2NDk4ZGY0"));
-			Type returnType = typeof(void);
-			Type[] parameterTypes = new Type[3] { typeof(Exception), typeof(string), typeof(bool) };
-			DynamicMethod dynamicMethod = new DynamicMethod(m, returnType, parameterTypes);
+			string name = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("RXJyb3JJbnRlcm5hbFJhaXNlIzM2NDk4ZGY0"));
+			DynamicMethod dynamicMethod = new DynamicMethod(name, typeof(void), new Type[3] { typeof(Exception), typeof(string), typeof(bool) });
 			ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 			iLGenerator.Emit(OpCodes.Ldarg_0);
 			iLGenerator.Emit(OpCodes.Call, methodInfo);
@@ -57,10 +55,8 @@ internal class ExceptionContextHelper
 			FieldInfo field = exceptionType.GetField(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("X2NsYXNzTmFtZQ==")), BindingFlags.NonPublic | BindingFlags.Instance);
 			MethodInfo getGetMethod = exceptionType.GetProperty(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("Q2xhc3NOYW1l")), BindingFlags.Public | BindingFlags.Instance).GetGetMethod();
 			MethodInfo method2 = typeof(string).GetMethod(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("Q29uY2F0")), new System.Type[3] { typeof(string), typeof(object), typeof(object) });
-			string m = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("RXJyb3JJbnRlcm5hbFJhaXNlIzNiNWNjOTQw"));
-			Type returnType = typeof(void);
-			Type[] parameterTypes = new Type[3] { typeof(Exception), typeof(string), typeof(bool) };
-			DynamicMethod dynamicMethod = new DynamicMethod(m, returnType, parameterTypes, true);
+			string name = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String("RXJyb3JJbnRlcm5hbFJhaXNlIzNiNWNjOTQw"));
+			DynamicMethod dynamicMethod = new DynamicMethod(name, typeof(void), new Type[3] { typeof(Exception), typeof(string), typeof(bool) }, true);
 			ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 			Label rethrowLabel = iLGenerator.DefineLabel();
 			Label storedNameLabel = iLGenerator.DefineLabel();
