@@ -36,10 +36,10 @@ namespace Pooling
 			{
 				throw new StackOverflowException();
 			}
-			uint num = index >> 6;
-			if (num >= this.pages.Count)
+			uint page = index >> 6;
+			if (page >= this.pages.Count)
 			{
-				while (num >= this.pages.Count)
+				while (page >= this.pages.Count)
 				{
 					this.pages.Add(new Variant[64]);
 				}
@@ -48,26 +48,26 @@ namespace Pooling
 			{
 				// Shrinking keeps one spare page past the top's page. Index 70 leaves pages 0 to
 				// 2.
-				while (num < this.pages.Count - 2)
+				while (page < this.pages.Count - 2)
 				{
 					this.pages.RemoveAt(this.pages.Count - 1);
 				}
 			}
-			uint num2 = (index & 63U) + 1U;
-			Variant[] array = this.pages[(int)num];
+			uint slot = (index & 63U) + 1U;
+			Variant[] array = this.pages[(int)page];
 			// Clears slots above the new top up to the first slot with no object, continuing into
 			// at most one following page.
-			while (num2 < (uint)array.Length && array[(int)num2].GetObjectValue() != null)
+			while (slot < (uint)array.Length && array[(int)slot].GetObjectValue() != null)
 			{
-				array[(int)(num2++)] = Variant.Empty;
+				array[(int)(slot++)] = Variant.Empty;
 			}
-			if (num2 == (uint)array.Length && num + 1U < this.pages.Count)
+			if (slot == (uint)array.Length && page + 1U < this.pages.Count)
 			{
-				num2 = 0U;
-				array = this.pages[(int)(num + 1U)];
-				while (num2 < (uint)array.Length && array[(int)num2].GetObjectValue() != null)
+				slot = 0U;
+				array = this.pages[(int)(page + 1U)];
+				while (slot < (uint)array.Length && array[(int)slot].GetObjectValue() != null)
 				{
-					array[(int)(num2++)] = Variant.Empty;
+					array[(int)(slot++)] = Variant.Empty;
 				}
 			}
 			this.top = index;
@@ -89,22 +89,22 @@ namespace Pooling
 				Key = key,
 				Handle = Marshal.AllocHGlobal((int)size)
 			};
-			UnmanagedPool.Block block2 = this.head;
+			UnmanagedPool.Block current = this.head;
 			// Keys fall from head on. A block whose key is above head's becomes the head. Otherwise
 			// the block goes after head, behind the following blocks whose key is at least key.
-			while (block2 != null && block2.Next != null && block2.Next.Key >= key)
+			while (current != null && current.Next != null && current.Next.Key >= key)
 			{
-				block2 = block2.Next;
+				current = current.Next;
 			}
-			if (block2 == null || block2.Key < key)
+			if (current == null || current.Key < key)
 			{
-				block.Next = block2;
+				block.Next = current;
 				this.head = block;
 			}
 			else
 			{
-				block.Next = block2.Next;
-				block2.Next = block;
+				block.Next = current.Next;
+				current.Next = block;
 			}
 			return block.Handle;
 		}
@@ -112,7 +112,7 @@ namespace Pooling
 		public void ReleaseAll()
 		{
 			UnmanagedPool.Block block = this.head;
-			for (bool flag = block != null; flag; flag = (block != null))
+			for (bool hasBlock = block != null; hasBlock; hasBlock = (block != null))
 			{
 				block = block.ReleaseHandle();
 			}
