@@ -124,9 +124,8 @@ namespace Runtime.Members
 			}
 			else
 			{
-				TypeCode typeCode = Type.GetTypeCode(type);
 				Variant variant;
-				switch (typeCode)
+				switch (Type.GetTypeCode(type))
 				{
 				case TypeCode.Boolean:
 					variant = default(Variant);
@@ -231,8 +230,7 @@ namespace Runtime.Members
 			{
 				return Enum.ToObject(type, this.ToObject(Enum.GetUnderlyingType(type)));
 			}
-			TypeCode typeCode = Type.GetTypeCode(type);
-			switch (typeCode)
+			switch (Type.GetTypeCode(type))
 			{
 			case TypeCode.Boolean:
 				// Any non-zero byte reads as true, not only the 1 written by FromObject.
