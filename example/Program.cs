@@ -8,7 +8,7 @@ internal static class Program
 {
 	private unsafe static void Main()
 	{
-		// 1. Variant cell: a value goes in as its type and comes back out.
+		// Variant cell: a value goes in as its type and comes back out.
 		foreach (object value in new object[] { true, 'x', (short)-1, -5, ulong.MaxValue, 1.5f, 2.25, DayOfWeek.Friday, new IntPtr(-2), DateTime.UnixEpoch, "text" })
 		{
 			Type type = value.GetType();
@@ -23,17 +23,17 @@ internal static class Program
 		word.SetByteValue(1);
 		Console.WriteLine($"Variant word after SetUIntValue(0x100), SetByteValue(1): 0x{word.GetBits64():x}");
 
-		// 2. Boxing of a value type of unknown type.
+		// Boxing of a value type of unknown type.
 		NodeValues.IValueNode node = l.BoxingHelper.Box(42, typeof(int));
 		Console.WriteLine($"Box 42: value {node.Value()}, type {node.GetValueType().Name}, copy {node.Copy().Value()}, unboxed {l.BoxingHelper.Unbox(node)}, plain \"abc\" unboxed {l.BoxingHelper.Unbox("abc")}");
 
-		// 3. Unmanaged slot pool.
+		// Unmanaged slot pool.
 		Pooling.UnmanagedPool pool = new Pooling.UnmanagedPool();
 		pool.Reserve(130);
 		pool.SetSlot(130, Variant.FromObject(7, typeof(int)));
 		pool.SetSlot(5, Variant.FromObject("five", typeof(string)));
 		Console.WriteLine($"Pool slot 130: {pool.GetSlot(130).ToObject(typeof(int))}, slot 5: {pool.GetSlot(5).ToObject(typeof(string))}");
-		// A harmless mistake: slot 131 lies above the top, so the empty cell comes back.
+		// Slot 131 lies above the top, so the empty cell comes back.
 		Console.WriteLine($"Pool slot 131 (above the top): {pool.GetSlot(131).ToObject(typeof(int))}");
 		IntPtr memory = pool.Allocate(100, 16);
 		Marshal.WriteInt32(memory, 99);
@@ -42,10 +42,10 @@ internal static class Program
 		Console.WriteLine($"Pool after Reserve(10): slot 5 {pool.GetSlot(5).ToObject(typeof(string)) ?? "(empty)"}, slot 130 {pool.GetSlot(130).ToObject(typeof(int))}");
 		pool.ReleaseAll();
 
-		// 4. Type sizes.
+		// Type sizes.
 		Console.WriteLine($"SizeOf byte {au.TypeSizeCache.SizeOf(typeof(byte))}, long {au.TypeSizeCache.SizeOf(typeof(long))}, Guid {au.TypeSizeCache.SizeOf(typeof(Guid))}, DateTimeOffset {au.TypeSizeCache.SizeOf(typeof(DateTimeOffset))}");
 
-		// 6. Pointer / object dispatch into a wrapper's union cell.
+		// Pointer / object dispatch into a wrapper's union cell.
 		PointerWrapper wrapper = new PointerWrapper();
 		ac.FieldAccessors.Dispatch(DayOfWeek.Monday, wrapper);
 		Console.WriteLine($"Dispatch Monday: {wrapper.Union.ToObject(typeof(DayOfWeek))}");
@@ -54,14 +54,14 @@ internal static class Program
 		ac.FieldAccessors.InvokePointer(&number, wrapper, typeof(int));
 		Console.WriteLine($"InvokePointer int* to 7: {wrapper.Union.ToObject(typeof(int))}");
 
-		// 5. Array element setter.
+		// Array element setter.
 		int[] numbers = new int[3];
 		string[] names = new string[2];
 		D9EDE197.ElementSetterFactory.SetElement(numbers, 1, 5);
 		D9EDE197.ElementSetterFactory.SetElement(names, 0, "first");
 		Console.WriteLine($"SetElement: numbers [{string.Join(", ", numbers)}], names [{string.Join(", ", names)}]");
 
-		// 7. Exception annotation: marked once and rethrown.
+		// Exception annotation: marked once and rethrown.
 		InvalidOperationException failure = new InvalidOperationException("failed");
 		for (int i = 0; i < 2; i++)
 		{
